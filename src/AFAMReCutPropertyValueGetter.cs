@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.Utility;
 using BelneLia.TorroRex.UI.Infrastructure;

@@ -1,5 +1,4 @@
 using BelneLia.TorroRex.Infrastructure.Enums;
-using BelneLia.TorroRex.Infrastructure.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,7 +56,7 @@ namespace BelneLia.TorroRex.TaskWorker
             string cmdSwitch = args[0];
             // The licence key value "RunInRefsys" selects the process model; any other key, or
             // none, selects the laboratory model.
-            ModelType modeltype = licensekey == "RunInRefsys" ? ModelType.Process : ModelType.Laboratory;
+            int modeltype = (int)(licensekey == "RunInRefsys" ? ModelType.Process : ModelType.Laboratory);
             // The /p option anywhere in the arguments takes precedence over the switch in the
             // first argument.
             if (LookForPropertyTableOnly(args))

@@ -1,9 +1,8 @@
 namespace BelneLia.TorroRex.TaskWorker {
-    using AFAM.UI.Infrastructure;
-    using AFAM.Utility;
+    using BelneLia.TorroRex.UI.Infrastructure;
+    using BelneLia.TorroRex.Utility;
     using BelneLia.TorroRex.Infrastructure;
-    using Microsoft.Practices.Composite.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System;
     using System.Collections.Generic;
     using System.Globalization;
