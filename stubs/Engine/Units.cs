@@ -1,5 +1,5 @@
 // Part of the assay engine stand-in (see EngineModule.cs): the unit table. Values are kept in SI
-// (K, fractions, m2/s, kg/m3) and converted linearly: SI = value * factor + offset.
+// (K, fractions, m2/s) and converted linearly: SI = value * factor + offset.
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
@@ -63,9 +63,8 @@ namespace BelneLia.TorroRex.Engine
         {
             new UnitDimension("Temperature", new UnitValue("K", 1, 0), new UnitValue("C", 1, 273.15), new UnitValue("F", 5.0 / 9, 273.15 - 32 * 5.0 / 9)),
             new UnitDimension("Unitless", new UnitValue("unitless", 1, 0)),
-            new UnitDimension("Fraction", new UnitValue("fraction", 1, 0), new UnitValue("%", 0.01, 0), new UnitValue("ppm", 1e-6, 0)),
-            new UnitDimension("KinematicViscosity", new UnitValue("m2/s", 1, 0), new UnitValue("cSt", 1e-6, 0)),
-            new UnitDimension("Density", new UnitValue("kg/m3", 1, 0), new UnitValue("g/cm3", 1000, 0))
+            new UnitDimension("Fraction", new UnitValue("fraction", 1, 0), new UnitValue("%", 0.01, 0)),
+            new UnitDimension("KinematicViscosity", new UnitValue("m2/s", 1, 0), new UnitValue("cSt", 1e-6, 0))
         };
 
         /// <summary>

@@ -1,6 +1,5 @@
 // Stand-in for the maker's library BelneLia.TorroRex.Utility: the helpers that the re-cut getter
 // calls.
-using System;
 using BelneLia.TorroRex.Infrastructure;
 using Unity;
 
