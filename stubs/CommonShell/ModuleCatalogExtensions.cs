@@ -16,7 +16,7 @@ namespace BelneLia.Visualisation.CommonShell
         {
             foreach (Type type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && typeof(IModule).IsAssignableFrom(t)))
             {
-                catalog.AddModule(new ModuleInfo { ModuleName = type.Name, ModuleType = type.AssemblyQualifiedName });
+                catalog.AddModule(new ModuleInfo { ModuleType = type.AssemblyQualifiedName });
             }
         }
     }

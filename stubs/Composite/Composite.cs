@@ -20,8 +20,6 @@ namespace Microsoft.Practices.Composite.Modularity
 
     public class ModuleInfo
     {
-        public string ModuleName { get; set; }
-
         /// <summary>
         /// Assembly-qualified type name, e.g. "Ns.MyModule, MyAssembly".
         /// </summary>
@@ -37,7 +35,7 @@ namespace Microsoft.Practices.Composite.Modularity
 
     /// <summary>
     /// Reads the modules that the program's config file lists in its "modules" section:
-    /// &lt;module moduleName="..." moduleType="Ns.Type, Assembly" /&gt;.
+    /// &lt;module moduleType="Ns.Type, Assembly" /&gt;.
     /// </summary>
     public class ConfigurationModuleCatalog : IModuleCatalog
     {
@@ -67,7 +65,7 @@ namespace Microsoft.Practices.Composite.Modularity
             }
             foreach (XmlElement module in section.SelectNodes("module"))
             {
-                AddModule(new ModuleInfo { ModuleName = module.GetAttribute("moduleName"), ModuleType = module.GetAttribute("moduleType") });
+                AddModule(new ModuleInfo { ModuleType = module.GetAttribute("moduleType") });
             }
         }
     }
