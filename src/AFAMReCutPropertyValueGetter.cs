@@ -330,7 +330,7 @@ namespace BelneLia.TorroRex.TaskWorker
                 propertyInformation = this.GetPropertyInstanceInformation(propertyTag);
                 // Distillation cuts may name the component parameter by display name. It is
                 // changed to the internal component name before the property instance is built.
-                this.UseComponentName(propertyInformation);
+                if (propertyInformation != null) this.UseComponentName(propertyInformation);
             }
             // A fresh, empty table is built for every call. It holds exactly one cut and one
             // property, so reading it later only needs the first entry of each.
@@ -344,9 +344,8 @@ namespace BelneLia.TorroRex.TaskWorker
                 try
                 {
                     // ReCut must run before ReCutPropertyAdjustment, because the adjustment acts
-                    // on the values the re-cut has just filled in. Any exception from either call
-                    // is swallowed. The table is then read as it stands, and an unfilled value
-                    // comes back as NaN, which gives null.
+                    // on the values the re-cut has just filled in. An exception from either call
+                    // gives null, so an unadjusted value is never returned as a result.
                     assay.ReCut(assayTable);
                     // CutCrudesObject is used here without a null check. This path is only reached
                     // when CutTags-based lookups found the cut, which needs a non-null
@@ -354,7 +353,7 @@ namespace BelneLia.TorroRex.TaskWorker
                     String curBranchName = CutCrudesObject.GetAssayBranchName(AfamCase);
                     assay.ReCutPropertyAdjustment(assayTable, curBranchName, null);
                 }
-                catch (Exception) { }
+                catch (Exception) { return result; }
                 double cutPropertyValue = GetCutPropertyValueForOneCutProperty(assayTable);
                 if (cutPropertyValue != FEMPTY && !double.IsNaN(cutPropertyValue))
                 {

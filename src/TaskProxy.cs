@@ -203,7 +203,7 @@ namespace BelneLia.TorroRex.TaskWorker {
 
         public void RecutAssay(string filename, string assayname, string recutxmlfile, string branch, int runMode)
         {
-            FileInfo recutxmlfileinfo = new FileInfo(recutxmlfile);
+            FileInfo recutxmlfileinfo = string.IsNullOrEmpty(recutxmlfile) ? null : new FileInfo(recutxmlfile);
 
             var caseMgr = Container.Resolve<IAfamCaseManager>();
             caseMgr.SetAFAMRunMode(runMode);

@@ -153,6 +153,9 @@ namespace BelneLia.TorroRex.TaskWorker.Tests
         public void RecutWritesTheCheckedValuesOfEachAssayAndDeletesTheCase()
         {
             string output = Directory.CreateDirectory(Path.Combine(_folder, "recut")).FullName;
+            // With no recut path nothing is written and the case stays.
+            Assert.Equal(0, Run("/recut", _case, "Arab Light", "", "CDU1"));
+            Assert.True(File.Exists(_case));
             Assert.Equal(0, Run("/recut", _case, "Arab Light", Path.Combine(output, "recut.xml"), "CDU1"));
 
             Assert.False(File.Exists(_case));

@@ -80,6 +80,7 @@ namespace BelneLia.TorroRex.TaskWorker.Tests
             Assert.Equal(0.115, getter.GetCutPropertyValue(_assay, "KER", "SUL").Value, 9);
             Assert.Equal(3.0, getter.GetCutPropertyValue(_assay, "DSL", "VIS").Value, 9);
             Assert.Null(getter.GetCutPropertyValue(_assay, "NAP", "VIS"));
+            Assert.Null(getter.GetCutPropertyValue(_assay, "NAP", "RON"));
         }
 
         [Fact]
