@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Unity;
-using Unity.Resolution;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.Utility;
 using BelneLia.TorroRex.UI.Infrastructure;
@@ -97,16 +96,15 @@ namespace BelneLia.TorroRex.TaskWorker
         /// </summary>
         private IAfamCutCrudes GetCutCrudeObjectOfCurrentBranch(string branch)
         {
-            IAfamPIMSTables item = PimsTable;
-            if (item == null)
+            if (PimsTable == null)
             {
                 return null;
             }
-            if (item.PIMSTableAssays == null || item.PIMSTableAssays.Count == 0)
+            if (PimsTable.PIMSTableAssays == null || PimsTable.PIMSTableAssays.Count == 0)
             {
                 return null;
             }
-            foreach (var assayTable in item.PIMSTableAssays)
+            foreach (var assayTable in PimsTable.PIMSTableAssays)
             {
                 if (branch != null && string.Equals(assayTable.PIMSTableAssayName, branch))
                 {
@@ -276,7 +274,7 @@ namespace BelneLia.TorroRex.TaskWorker
                 // constructor has run.
                 if (_afamUnitTable == null)
                 {
-                    _afamUnitTable = UnityContainer.Resolve<IAfamUnitTable>(new ResolverOverride[0]);
+                    _afamUnitTable = UnityContainer.Resolve<IAfamUnitTable>();
                 }
                 return _afamUnitTable;
             }
@@ -391,12 +389,11 @@ namespace BelneLia.TorroRex.TaskWorker
         {
             if (piInformation != null)
             {
-                string propInstanceName = piInformation.PropertyName;
                 // The source instance is created from the case and may be null, for example when a
                 // unit is required but missing. CopyPropertyInstance then does nothing, and the
                 // new table property keeps its defaults.
                 IAfamPropertyInstance sourceInstance = AFAMReCutPropertyValueGetter.GetPropertyInstance(afamCase, afamUnitTable, piInformation);
-                IAfamPropertyInstance destInstance = assayTable.Properties.CreatePropertyInstance(propInstanceName);
+                IAfamPropertyInstance destInstance = assayTable.Properties.CreatePropertyInstance(piInformation.PropertyName);
                 AFAMReCutPropertyValueGetter.CopyPropertyInstance(afamUnitTable, sourceInstance, destInstance);
             }
         }
@@ -459,8 +456,7 @@ namespace BelneLia.TorroRex.TaskWorker
                     {
                         if (insSource.Parameter.VType != AfamValueType.Null)
                         {
-                            int data2 = insSource.Parameter.IntegerValue;
-                            insDestination.Parameter.IntegerValue = data2;
+                            insDestination.Parameter.IntegerValue = insSource.Parameter.IntegerValue;
                             insDestination.Parameter.State = AfamValueState.Set;
                             return;
                         }
@@ -468,30 +464,30 @@ namespace BelneLia.TorroRex.TaskWorker
                     }
                 case AfamValueType.Float:
                     {
-                        double data = double.NaN;
+                        double floatValue = double.NaN;
                         if (!string.IsNullOrEmpty(insSource.Property.ParameterUnitDimensionName))
                         {
                             if (insSource.Parameter.VType != AfamValueType.Null)
                             {
-                                data = insSource.Parameter.GetValueInUnits(insSource.ParameterUnitValue);
+                                floatValue = insSource.Parameter.GetValueInUnits(insSource.ParameterUnitValue);
                             }
                         }
                         else if (insSource.Parameter.VType != AfamValueType.Null)
                         {
-                            data = insSource.Parameter.ValueSI;
+                            floatValue = insSource.Parameter.ValueSI;
                         }
-                        if (!double.IsNaN(data))
+                        if (!double.IsNaN(floatValue))
                         {
                             // The value is converted to the destination's parameter unit when it
                             // has one, and stored as SI otherwise. A Float parameter is marked Set
-                            // even when no value was copied (data still NaN).
+                            // even when no value was copied (floatValue still NaN).
                             if (insDestination.Property.ParameterUnitDimensionName != null && insDestination.ParameterUnitValue != null)
                             {
-                                insDestination.Parameter.SetValueInUnits(data, insDestination.ParameterUnitValue);
+                                insDestination.Parameter.SetValueInUnits(floatValue, insDestination.ParameterUnitValue);
                             }
                             else
                             {
-                                insDestination.Parameter.ValueSI = data;
+                                insDestination.Parameter.ValueSI = floatValue;
                             }
                         }
                         insDestination.Parameter.State = AfamValueState.Set;
@@ -501,8 +497,7 @@ namespace BelneLia.TorroRex.TaskWorker
                     {
                         if (insSource.Parameter.VType != AfamValueType.Null)
                         {
-                            string str = insSource.Parameter.StringValue;
-                            insDestination.Parameter.StringValue = str;
+                            insDestination.Parameter.StringValue = insSource.Parameter.StringValue;
                             insDestination.Parameter.State = AfamValueState.Set;
                             return;
                         }
@@ -512,8 +507,7 @@ namespace BelneLia.TorroRex.TaskWorker
                     {
                         if (insSource.Parameter.VType != AfamValueType.Null)
                         {
-                            bool data3 = insSource.Parameter.BooleanValue;
-                            insDestination.Parameter.BooleanValue = data3;
+                            insDestination.Parameter.BooleanValue = insSource.Parameter.BooleanValue;
                             insDestination.Parameter.State = AfamValueState.Set;
                             return;
                         }
@@ -523,8 +517,7 @@ namespace BelneLia.TorroRex.TaskWorker
                     {
                         if (insSource.Parameter.VType != AfamValueType.Null)
                         {
-                            DateTime data4 = insSource.Parameter.DateTimeValue;
-                            insDestination.Parameter.DateTimeValue = data4;
+                            insDestination.Parameter.DateTimeValue = insSource.Parameter.DateTimeValue;
                             insDestination.Parameter.State = AfamValueState.Set;
                             return;
                         }
@@ -583,8 +576,8 @@ namespace BelneLia.TorroRex.TaskWorker
         {
             if (ins.UnitDimension != null)
             {
-                string text = ins.UnitDimensionName;
-                if (string.Equals(text, "Unitless"))
+                string dimensionName = ins.UnitDimensionName;
+                if (string.Equals(dimensionName, "Unitless"))
                 {
                     return true;
                 }
@@ -593,7 +586,7 @@ namespace BelneLia.TorroRex.TaskWorker
                 {
                     return false;
                 }
-                ins.UnitValue = AFAMReCutPropertyValueGetter.GetUnitValueFromDimensionAndUnit(afamUnitTable, text, propertyUnit);
+                ins.UnitValue = AFAMReCutPropertyValueGetter.GetUnitValueFromDimensionAndUnit(afamUnitTable, dimensionName, propertyUnit);
             }
             return true;
         }
@@ -640,19 +633,19 @@ namespace BelneLia.TorroRex.TaskWorker
                     {
                         // Each case leaves the parameter unset when the text does not parse, which
                         // keeps its default state. Parsing uses the current culture.
-                        int data3 = Int32.MinValue;
-                        if (!int.TryParse(propInsInfo.ParameterValue, out data3))
+                        int integerValue = Int32.MinValue;
+                        if (!int.TryParse(propInsInfo.ParameterValue, out integerValue))
                         {
                             return;
                         }
-                        ins.Parameter.IntegerValue = data3;
+                        ins.Parameter.IntegerValue = integerValue;
                         ins.Parameter.State = AfamValueState.Set;
                         return;
                     }
                 case AfamValueType.Float:
                     {
-                        double data2 = double.NaN;
-                        if (!double.TryParse(propInsInfo.ParameterValue, out data2))
+                        double floatValue = double.NaN;
+                        if (!double.TryParse(propInsInfo.ParameterValue, out floatValue))
                         {
                             return;
                         }
@@ -660,11 +653,11 @@ namespace BelneLia.TorroRex.TaskWorker
                         // Without one, it is stored as 350 in SI.
                         if (ins.Property.ParameterUnitDimensionName != null && ins.ParameterUnitValue != null)
                         {
-                            ins.Parameter.SetValueInUnits(data2, ins.ParameterUnitValue);
+                            ins.Parameter.SetValueInUnits(floatValue, ins.ParameterUnitValue);
                         }
                         else
                         {
-                            ins.Parameter.ValueSI = data2;
+                            ins.Parameter.ValueSI = floatValue;
                         }
                         ins.Parameter.State = AfamValueState.Set;
                         return;
@@ -681,21 +674,21 @@ namespace BelneLia.TorroRex.TaskWorker
                     }
                 case AfamValueType.Boolean:
                     {
-                        bool data = false;
-                        if (!bool.TryParse(propInsInfo.ParameterValue, out data))
+                        bool booleanValue = false;
+                        if (!bool.TryParse(propInsInfo.ParameterValue, out booleanValue))
                         {
                             return;
                         }
-                        ins.Parameter.BooleanValue = data;
+                        ins.Parameter.BooleanValue = booleanValue;
                         ins.Parameter.State = AfamValueState.Set;
                         return;
                     }
                 case AfamValueType.DateTime:
                     {
-                        DateTime now = DateTime.Now;
-                        if (DateTime.TryParse(propInsInfo.ParameterValue, out now))
+                        DateTime dateTimeValue = DateTime.Now;
+                        if (DateTime.TryParse(propInsInfo.ParameterValue, out dateTimeValue))
                         {
-                            ins.Parameter.DateTimeValue = now;
+                            ins.Parameter.DateTimeValue = dateTimeValue;
                             ins.Parameter.State = AfamValueState.Set;
                             return;
                         }
@@ -717,20 +710,16 @@ namespace BelneLia.TorroRex.TaskWorker
         {
             if (cutInformation != null)
             {
-                string cutName = cutInformation.CutName;
-                IAfamCutDescription cutDecription = assayTable.Cuts.CreateCut();
-                cutDecription.Name = cutName;
+                IAfamCutDescription cutDescription = assayTable.Cuts.CreateCut();
+                cutDescription.Name = cutInformation.CutName;
                 if (cutInformation.IsHypo)
                 {
-                    double lowerTemperature = cutInformation.LowerTemperature;
-                    double upperTemperature = cutInformation.UpperTemperature;
-                    string text2 = cutInformation.Unit;
-                    IAfamUnitValue unitValueFromDimensionAndUnit = AFAMReCutPropertyValueGetter.GetUnitValueFromDimensionAndUnit(afamUnitTable, "Temperature", text2);
-                    cutDecription.LowerTemperature.SetValueInUnits(lowerTemperature, unitValueFromDimensionAndUnit);
-                    cutDecription.UpperTemperature.SetValueInUnits(upperTemperature, unitValueFromDimensionAndUnit);
+                    IAfamUnitValue temperatureUnit = AFAMReCutPropertyValueGetter.GetUnitValueFromDimensionAndUnit(afamUnitTable, "Temperature", cutInformation.Unit);
+                    cutDescription.LowerTemperature.SetValueInUnits(cutInformation.LowerTemperature, temperatureUnit);
+                    cutDescription.UpperTemperature.SetValueInUnits(cutInformation.UpperTemperature, temperatureUnit);
                     return;
                 }
-                cutDecription.ComponentName = cutInformation.ComponentName;
+                cutDescription.ComponentName = cutInformation.ComponentName;
             }
         }
         public AFAMPropertyInstanceInformation GetPropertyInstanceInformation(string propertyTag)
@@ -814,8 +803,8 @@ namespace BelneLia.TorroRex.TaskWorker
             return new AFAMCutDescriptionInformation
             {
                 CutName = "Whole Crude",
-                LowerTemperature = (double)AFAMPreDefineValue.IBP,
-                UpperTemperature = (double)AFAMPreDefineValue.FBP,
+                LowerTemperature = AFAMPreDefineValue.IBP,
+                UpperTemperature = AFAMPreDefineValue.FBP,
                 Unit = "C",
                 IsHypo = true
             };           
@@ -827,14 +816,14 @@ namespace BelneLia.TorroRex.TaskWorker
         /// </summary>
         private AFAMPropertyInstanceInformation GetPropertyInstanceInformation(string cutTag, string propertyTag)
         {
-            string text = this.FindCompositionPropertyNameByBALTag(propertyTag);
-            string text2 = this.FindComponentNameByCutTag(cutTag);
+            string compositionPropertyName = this.FindCompositionPropertyNameByBALTag(propertyTag);
+            string componentName = this.FindComponentNameByCutTag(cutTag);
             string propertyUnitFromPropertyTag = this.GetPropertyUnitFromPropertyTag(propertyTag);
             return new AFAMPropertyInstanceInformation
             {
-                PropertyName = text,
+                PropertyName = compositionPropertyName,
                 PropertyUnit = propertyUnitFromPropertyTag,
-                ParameterValue = text2,
+                ParameterValue = componentName,
                 ParameterUnit = string.Empty
             };
         }
