@@ -2,6 +2,7 @@ namespace BelneLia.TorroRex.TaskWorker {
     using BelneLia.TorroRex.UI.Infrastructure;
     using BelneLia.TorroRex.Utility;
     using BelneLia.TorroRex.Infrastructure;
+    using BelneLia.TorroRex.Infrastructure.Enums;
     using Unity;
     using System;
     using System.Collections.Generic;
@@ -45,9 +46,9 @@ namespace BelneLia.TorroRex.TaskWorker {
         /// </summary>
         public void Initialize()
         {
-            Bootstrapper container = new Bootstrapper();
-            container.Run();
-            Container = container.Container;
+            Bootstrapper bootstrapper = new Bootstrapper();
+            bootstrapper.Run();
+            Container = bootstrapper.Container;
         }
 
 
@@ -79,10 +80,10 @@ namespace BelneLia.TorroRex.TaskWorker {
                 // still added to names and exported in whatever state it reached.
                 try
                 {
-                    (a as IAfamAssay).Characterize();
-                    if (case1.GetAFAMRunMode() == 3)
+                    a.Characterize();
+                    if (case1.GetAFAMRunMode() == (int)ModelType.Process)
                     {
-                        CalculatePropertyTable(a as IAfamAssay);
+                        CalculatePropertyTable(a);
                     }
                 }
                 catch (Exception)
@@ -114,18 +115,18 @@ namespace BelneLia.TorroRex.TaskWorker {
             {
                 try
                 {
-                    if (case1.GetAFAMRunMode() == 3)
+                    if (case1.GetAFAMRunMode() == (int)ModelType.Process)
                     {
                         // Because && binds tighter than ||, this reads (OverWriteType == 1 and
                         // Solved) or Cut, so a Cut assay is characterized whatever its
                         // OverWriteType.
                         if (a.OverWriteType == 1 && a.Description.Status == AfamAssayStatus.Solved || a.Description.Status == AfamAssayStatus.Cut)
                         {
-                            (a as IAfamAssay).Characterize();
+                            a.Characterize();
                         }
                         else
                         {
-                            CalculatePropertyTable(a as IAfamAssay);
+                            CalculatePropertyTable(a);
                         }
                     }
                 }
@@ -156,13 +157,13 @@ namespace BelneLia.TorroRex.TaskWorker {
             List<string> names = new List<string>();
             foreach (var a in case1.Assays)
             {
-                (a as IAfamAssay).OverWriteType = -1;
+                a.OverWriteType = -1;
                 try
                 {
-                    regression.RunRegression(a as IAfamAssay);
-                    if (case1.GetAFAMRunMode() == 3)
+                    regression.RunRegression(a);
+                    if (case1.GetAFAMRunMode() == (int)ModelType.Process)
                     {
-                        CalculatePropertyTable(a as IAfamAssay);
+                        CalculatePropertyTable(a);
                     }
                 }
                 catch (Exception)
@@ -243,7 +244,7 @@ namespace BelneLia.TorroRex.TaskWorker {
                             // measurement.
                             if (v1 == null || (v1 != null && double.IsNaN(v1.Value)))
                             {
-                                v = -32767;
+                                v = ReCutPropertyValueGetter.FEMPTY;
                             }
                             else
                             {
