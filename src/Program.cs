@@ -13,7 +13,7 @@ namespace BelneLia.TorroRex.TaskWorker
         static List<string> _searchpaths = new List<string>();
 
         /// <summary>
-        /// Expects a switch, an assay name and a data path as the first three arguments; with fewer
+        /// Expects a switch, a file name and an assay name as the first three arguments; with fewer
         /// it exits doing nothing.
         /// </summary>
         static void Main(string[] args)
@@ -25,8 +25,8 @@ namespace BelneLia.TorroRex.TaskWorker
 
             // Use proxy to do the work.
             TaskProxy proxy = new TaskProxy();
-            string assayName = proxy.RemoveQuotation(args[1]);
-            string xmlDataPath = proxy.RemoveQuotation(args[2]);
+            string fileName = proxy.RemoveQuotation(args[1]);
+            string assayName = proxy.RemoveQuotation(args[2]);
             // The extra folder must be registered before the resolve handler is attached and
             // before Initialize loads anything from it.
             string searchPath = LookForAssemblyPath(args);
@@ -48,11 +48,11 @@ namespace BelneLia.TorroRex.TaskWorker
 
             if (File.Exists(@"C:\ShowTaskWorker.txt"))
             {
-                MessageBox.Show("PID = " + System.Diagnostics.Process.GetCurrentProcess().Id.ToString() + " " + assayName);
+                MessageBox.Show("PID = " + System.Diagnostics.Process.GetCurrentProcess().Id.ToString() + " " + fileName);
             }
 
-            // /c <assayname> <xmldatapath>
-            // /r <assayname> <xmldatapath>
+            // /c <filename> <assayname>
+            // /r <filename> <assayname>
             string cmdSwitch = args[0];
             // The licence key value "RunInRefsys" selects the process model; any other key, or
             // none, selects the laboratory model.
@@ -61,45 +61,45 @@ namespace BelneLia.TorroRex.TaskWorker
             // first argument.
             if (LookForPropertyTableOnly(args))
             {
-                proxy.CalculatePropertyTableOnly(assayName, xmlDataPath, modeltype);
+                proxy.CalculatePropertyTableOnly(fileName, assayName, modeltype);
                 return;
             }
             else if (string.Equals("/c", cmdSwitch, StringComparison.OrdinalIgnoreCase))
             {
-                proxy.InsertAssayAndCharacterizeAssay(assayName, xmlDataPath, modeltype);
+                proxy.InsertAssayAndCharacterizeAssay(fileName, assayName, modeltype);
                 return;
             }
             else if (string.Equals("/r", cmdSwitch, StringComparison.OrdinalIgnoreCase))
             {
-                proxy.InsertAssayAndRunRegression(assayName, xmlDataPath, modeltype);
+                proxy.InsertAssayAndRunRegression(fileName, assayName, modeltype);
                 return;
             }
             else if (string.Equals("/recut", cmdSwitch, StringComparison.OrdinalIgnoreCase))
             {
-                // Recut expects its new assay name as the fifth argument, so at least five
+                // Recut expects its branch as the fifth argument, so at least five
                 // arguments are needed.
-                string recutAssayName = proxy.RemoveQuotation(args[4]);
+                string branch = proxy.RemoveQuotation(args[4]);
 
-                string recutAssayXmlData = LookForRecutAssayXmlData(args);
+                string recutXmlFile = LookForRecutAssayXmlData(args);
 
-                proxy.RecutAssay(assayName, xmlDataPath, recutAssayXmlData, recutAssayName, modeltype);
+                proxy.RecutAssay(fileName, assayName, recutXmlFile, branch, modeltype);
             }
             else if (string.Equals("/scd", cmdSwitch, StringComparison.OrdinalIgnoreCase))
             {
-                // SCD expects the edit mode, unit name and new assay name as the fifth, sixth and
-                // seventh arguments.
-                string pourOrTbpEditMode = proxy.RemoveQuotation(args[4]);
-                string unitName = proxy.RemoveQuotation(args[5]);
-                string scdAssayName = proxy.RemoveQuotation(args[6]);
+                // SCD expects the branch, PIMS model path and PIMS model name as the fifth, sixth
+                // and seventh arguments.
+                string branch = proxy.RemoveQuotation(args[4]);
+                string pimsModelPath = proxy.RemoveQuotation(args[5]);
+                string pimsModelName = proxy.RemoveQuotation(args[6]);
 
-                string scdAssayXmlData = LookForRecutAssayXmlData(args);
+                string recutXmlFile = LookForRecutAssayXmlData(args);
 
-                proxy.SCDAssay(assayName, xmlDataPath, scdAssayXmlData, pourOrTbpEditMode, modeltype, scdAssayName, unitName);
+                proxy.SCDAssay(fileName, assayName, recutXmlFile, branch, modeltype, pimsModelName, pimsModelPath);
             }
             else if (string.Equals("/exp", cmdSwitch, StringComparison.OrdinalIgnoreCase))
             {
-                string assayFilePath = xmlDataPath;
-                proxy.ExportPropertyJson(assayName, assayFilePath);
+                string caseFileName = assayName;
+                proxy.ExportPropertyJson(fileName, caseFileName);
             }
         }
 
@@ -173,7 +173,7 @@ namespace BelneLia.TorroRex.TaskWorker
         }
 
         /// <summary>
-        /// The fourth argument is used as the second assay's data for both recut and SCD.
+        /// The fourth argument is the recut XML file, in whose folder both recut and SCD write.
         /// </summary>
         public static string LookForRecutAssayXmlData(string[] args)
         {
