@@ -214,11 +214,11 @@ namespace BelneLia.TorroRex.TaskWorker {
 
             foreach (var a in openedCase.Assays)
             {
-                AFAMReCutPropertyValueGetter ReCutPropertyValueGetter = new AFAMReCutPropertyValueGetter(openedCase, branch, a);
+                AFAMReCutPropertyValueGetter reCutPropertyValueGetter = new AFAMReCutPropertyValueGetter(openedCase, branch, a);
 
                 // BuildUp fills the getter's injected properties from the container; its tag lists
                 // and value calls depend on them.
-                Container.BuildUp<AFAMReCutPropertyValueGetter>(ReCutPropertyValueGetter); // inject dependencies into properties of the object
+                Container.BuildUp<AFAMReCutPropertyValueGetter>(reCutPropertyValueGetter); // inject dependencies into properties of the object
 
                 // This check runs inside the loop after the getter is built, so an empty recut
                 // path returns on the first assay and the case file is then left undeleted.
@@ -228,23 +228,23 @@ namespace BelneLia.TorroRex.TaskWorker {
 
                 doc.AppendChild(el0);
 
-                foreach (var xProp in ReCutPropertyValueGetter.MappedPropertyTags)
+                foreach (var xProp in reCutPropertyValueGetter.MappedPropertyTags)
                 {
-                    foreach (var xCut in ReCutPropertyValueGetter.CutTags)
+                    foreach (var xCut in reCutPropertyValueGetter.CutTags)
                     {
-                        if (ReCutPropertyValueGetter.GetCutPropertyIsChecked(xCut, xProp))
+                        if (reCutPropertyValueGetter.GetCutPropertyIsChecked(xCut, xProp))
                         {
                             XmlElement el1 = doc.CreateElement("RecutValue");
                             el1.SetAttribute("CutTag", xCut);
                             el1.SetAttribute("PropertyTag", xProp);
-                            double? v1 = ReCutPropertyValueGetter.GetCutPropertyValue(a, xCut, xProp);
+                            double? v1 = reCutPropertyValueGetter.GetCutPropertyValue(a, xCut, xProp);
                             double v = 0.0;
                             // A missing or NaN value is written as the sentinel -32767, so readers
                             // of the XML must treat that number as "no value" rather than a real
                             // measurement.
                             if (v1 == null || (v1 != null && double.IsNaN(v1.Value)))
                             {
-                                v = ReCutPropertyValueGetter.FEMPTY;
+                                v = reCutPropertyValueGetter.FEMPTY;
                             }
                             else
                             {
